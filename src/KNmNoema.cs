@@ -38,14 +38,12 @@ namespace KNmNoemaBD
         /// <summary>
         /// Rebuilds the proxy from the stored values and logs in again with the stored payload. It
         /// needs Set_Appserver and ProgramLogin to have run once before; otherwise it rebuilds from
-        /// null values and a null payload. A login result of 1 becomes a COMException carrying the
-        /// service's error text.
+        /// null values and a null payload. A login result of 1, also given when the login
+        /// cannot reach the service, becomes a COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // A communication failure during this login does not throw, because ProgramLogin turns
-            // it into result 0, so the retry after it runs against a proxy that may still be down.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror); 
@@ -61,12 +59,13 @@ namespace KNmNoemaBD
 
         /// <summary>
         /// Must be called before any other member, because com stays null until then. Calling it
-        /// again replaces the proxy without closing the old one.
+        /// again aborts the old proxy and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmNoemaWCF>(valueA, valueB).Channel;
         }
 
@@ -104,11 +103,8 @@ namespace KNmNoemaBD
             }
             catch (TimeoutException ex)
             {
-                // Unlike most other calls, a timeout here also reconnects and retries once instead
-                // of failing with Message.
-                InicializaServer();
-                Salida = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return Salida != null ? Salida : DBNull.Value;
+                // The server may already have applied the delta, so a timeout is not retried.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -347,18 +343,17 @@ namespace KNmNoemaBD
             }
             catch (CommunicationException ex)
             {
-                // Communication failures and timeouts are not thrown here; the caller gets 0, out
-                // data 0 and the exception text. Because of this, InicializaServer cannot tell
-                // such a failure from a successful login.
+                // Communication failures and timeouts are not thrown here; the caller gets 1, out
+                // data 0 and the exception text, as for a rejected login.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -542,8 +537,8 @@ namespace KNmNoemaBD
         }
 
         /// <summary>
-        /// Only this IKNmNoema call reconnects. Both communication failures and timeouts rebuild
-        /// the proxy, log in again and retry once with the same input.
+        /// Only this IKNmNoema call reconnects. A communication failure rebuilds the proxy, logs in
+        /// again and retries once with the same input; a timeout fails with Message.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -554,10 +549,6 @@ namespace KNmNoemaBD
             object[] vDataIN1;
             object[] vDataOUT1;
             int iResult1;
-
-            object[] vDataIN2;
-            object[] vDataOUT2;
-            int iResult2;
 
 
             try
@@ -581,13 +572,10 @@ namespace KNmNoemaBD
 
                 return iResult1;
             }
-            catch (TimeoutException ) 
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                vDataIN2 = (object[])pDataIN;
-                iResult2 = com.EjecutarSQL(vDataIN2, out vDataOUT2, out pStError);
-                pDataOUT = vDataOUT2;
-                return iResult2;
+                // The server may already have run the statement, so a timeout is not retried.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

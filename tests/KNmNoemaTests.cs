@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmNoemaBD.Tests
@@ -13,6 +15,9 @@ namespace KNmNoemaBD.Tests
     /// </summary>
     public class KNmNoemaTests : IDisposable
     {
+        const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        /// <summary>Rows that keep the server counting for seconds.</summary>
+        const string Lento = "(WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 20000000) SELECT x FROM c)";
         readonly int port = FreePort();
         ServiceHost host;
         readonly KNmNoema noema = new KNmNoema();
@@ -78,6 +83,10 @@ namespace KNmNoemaBD.Tests
             string error;
             Assert.Equal(1, noema.EjecutarSQL(new object[] { "SELECT * FROM sin_tabla" }, out dataOut, out error));
             Assert.Contains("no such table: sin_tabla", error);
+
+            LoseSessionDuring(() => noema.EjecutarSQL(new object[] { "INSERT INTO sql_test SELECT 'lento', count(*) FROM " + Lento }, out dataOut, out error));
+            Login();
+            Assert.Equal(new object[] { 1L }, Sql("SELECT count(*) FROM sql_test WHERE nombre = 'lento'"));
         }
 
         [Fact]
@@ -173,6 +182,11 @@ namespace KNmNoemaBD.Tests
             object parametros = "2";
             noema.AS_Execute("prov_esc", "DELETE FROM prov_esc WHERE a = ?", ref parametros, ref owner);
             Assert.Equal(new object[] { "1", "uno", "3", "tres" }, Sql("SELECT a, b FROM prov_esc ORDER BY a"));
+
+            Sql("CREATE TRIGGER prov_esc_lento AFTER INSERT ON prov_esc BEGIN SELECT count(*) FROM " + Lento + "; END");
+            LoseSessionDuring(() => noema.AS_ApplyUpdates("prov_esc", "5\tcinco", -1, out errorCount, ref owner));
+            Login();
+            Assert.Equal(new object[] { 1L }, Sql("SELECT count(*) FROM prov_esc WHERE a = '5'"));
         }
 
         [Fact]
@@ -194,13 +208,21 @@ namespace KNmNoemaBD.Tests
             host = KNmNoemaWCF.Program.Open(port);
         }
 
+        /// <summary>
+        /// The server drops the session while it still runs the call, so the caller times out after
+        /// the work is done; that call must fail with the timeout text and not be sent again.
+        /// </summary>
+        void LoseSessionDuring(Action call)
+        {
+            Task lose = Task.Run(() => { Thread.Sleep(500); LoseSession(); });
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(call).Message);
+            lose.Wait();
+        }
+
         [Fact]
         public void LostSessionReconnectsAndLogsInAgain()
         {
             Login();
-            LoseSession();
-            Assert.Equal(new object[] { "otra vez" }, Sql("SELECT ?", "otra vez"));
-
             LoseSession();
             int recsOut;
             object parametros = new object[] { 7 }, owner = null;
@@ -213,14 +235,13 @@ namespace KNmNoemaBD.Tests
         {
             Login();
             LoseSession();
-            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
-                Assert.Throws<COMException>(() => noema.BuscarFechaServidor()).Message);
+            Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => noema.BuscarFechaServidor()).Message);
 
             Login();
             LoseSession();
             object dataOut;
             string error;
-            Assert.Equal(0, noema.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
+            Assert.Equal(1, noema.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
         }
