@@ -81,11 +81,9 @@ namespace KNmNoemaBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object Salida; 
             try
             {
-                Salida = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return Salida != null ? Salida : DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException ex)
             {
@@ -98,8 +96,7 @@ namespace KNmNoemaBD
                 // Reconnects and logs in again, then retries exactly once. A second failure in the
                 // retry is not caught here and reaches the caller unwrapped.
                 InicializaServer();
-                Salida = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return Salida != null ? Salida : DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (TimeoutException ex)
             {
@@ -296,7 +293,6 @@ namespace KNmNoemaBD
             try
             {
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
-                return;
             }
             catch (FaultException ex)
             {
@@ -327,11 +323,9 @@ namespace KNmNoemaBD
             {
                 g_data_in = p_data_in;
                 object[] args = (object[])p_data_in;
-                int iResult = 0;
-                object[] evArray = null;
-
-                iResult = com.ProgramLogin(args, out evArray, out p_txtError);
-                p_data_out = (object)evArray;
+                object[] evArray;
+                int iResult = com.ProgramLogin(args, out evArray, out p_txtError);
+                p_data_out = evArray;
 
                 return iResult;
 
@@ -382,7 +376,7 @@ namespace KNmNoemaBD
             {
                 object[] evArray;
                 int iResult = com.Generic(dataIN, out evArray);
-                pDataOUT = (object)evArray;
+                pDataOUT = evArray;
                 return iResult;
 
 
@@ -464,7 +458,7 @@ namespace KNmNoemaBD
                 object[] vArrPrograma = (object[])pArrPrograma;
                 object[] ObjRetorno;
                 com.BuscarPathProgramaArreglo(vArrPrograma, pStParams, pStTipUsua, pStCodUsua, out ObjRetorno);
-                pDataOUT = (object)ObjRetorno;
+                pDataOUT = ObjRetorno;
 
             }
             catch (FaultException ex)
@@ -489,9 +483,7 @@ namespace KNmNoemaBD
         {
             try
             {
-                object[] vArrPrograma = (object[])pDataIN;
-                int iResult = com.GenerarRMT(vArrPrograma);
-                return iResult;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -515,8 +507,7 @@ namespace KNmNoemaBD
         {
             try
             {
-                object[] vdataIN = (object[])pDataIN;
-                com.AsignaEmpresa(vdataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -546,11 +537,6 @@ namespace KNmNoemaBD
             object[] vDataOUT;
             int iResult;
 
-            object[] vDataIN1;
-            object[] vDataOUT1;
-            int iResult1;
-
-
             try
             {
                 vDataIN = (object[])pDataIN;
@@ -566,11 +552,11 @@ namespace KNmNoemaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                vDataIN1 = (object[])pDataIN;
-                iResult1 = com.EjecutarSQL(vDataIN1, out vDataOUT1, out pStError);
-                pDataOUT = vDataOUT1;
+                vDataIN = (object[])pDataIN;
+                iResult = com.EjecutarSQL(vDataIN, out vDataOUT, out pStError);
+                pDataOUT = vDataOUT;
 
-                return iResult1;
+                return iResult;
             }
             catch (TimeoutException ex)
             {
