@@ -119,10 +119,9 @@ namespace KNmNoemaBD
 
             object[] objArr;
 
-            // The DBNull check is already covered by the is object[] test. Any single value that
-            // is not an array is wrapped into a one-element array, because the contract expects
-            // object[].
-            if (Params is object[] && !(Params is DBNull))
+            // Any single value that is not an array is wrapped into a one-element array, because
+            // the contract expects object[].
+            if (Params is object[])
             {
                 objArr = (object[])Params;
             }
